@@ -26,6 +26,7 @@ namespace simplePeople
             settings = Settings.Load<Settings>(modEntry);
             HarmonyInstance.Create(modEntry.Info.Id).PatchAll(Assembly.GetExecutingAssembly());
             modEntry.OnToggle = OnToggle;
+            modEntry.OnGUI = OnGUI;
             modEntry.OnSaveGUI = OnSaveGUI;
 
             return true;
