@@ -124,6 +124,8 @@ namespace simplePeople
                     }
                 };
                             DateFile.instance.actorsWorkingDate[num].Add(num2, key);
+                            __instance.CloseActorWindow();
+                            update(num3);
                         }
                     }
                     else
@@ -143,6 +145,8 @@ namespace simplePeople
                 }
                         };
                         DateFile.instance.actorsWorkingDate.Add(num, key2);
+                        __instance.CloseActorWindow();
+                        update(num3);
                     }
                 }
                 catch (Exception ex)

@@ -123,14 +123,18 @@ public class MainTests
     }
 
     [Fact]
-    public void ChangeMakesAMissingPartOrPlaceWithTheOneAssignment()
+    public void ChangeMakesAMissingPartOrPlaceWithTheOneAssignmentAndRefreshes()
     {
         Village(new Working());
-        PickAndChange(7);
+        string output = PickAndChange(7);
         Assert.Equal(7, Place[1]);
+        Assert.Contains("game: actor window closed", output);
+        Assert.Contains("game: building 1/2/1 refreshed, worker: actor 7", output);
         Village(new Working { [1] = new() });
-        PickAndChange(7);
+        output = PickAndChange(7);
         Assert.Equal(7, Place[1]);
+        Assert.Contains("game: actor window closed", output);
+        Assert.Contains("game: building 1/2/1 refreshed, worker: actor 7", output);
     }
 
     [Fact]
