@@ -79,11 +79,11 @@ namespace simplePeople
 
             private static int newWorker;
 
-            private static int num;
+            private static int partId;
 
-            private static int num2;
+            private static int placeId;
 
-            private static int num3;
+            private static int buildingIndex;
 
             private static string info;
 
@@ -99,18 +99,18 @@ namespace simplePeople
                 {
                     return true;
                 }
-                num = __instance.homeMapPartId;
-                num2 = __instance.homeMapPlaceId;
-                num3 = __instance.homeMapbuildingIndex;
+                partId = __instance.homeMapPartId;
+                placeId = __instance.homeMapPlaceId;
+                buildingIndex = __instance.homeMapbuildingIndex;
                 newWorker = ___workingActorId;
                 try
                 {
                 // The working table is nested part -> place -> building index -> actor id; missing
                 // outer levels are created with just this one assignment, so no conflict check is
                 // needed there.
-                if (DateFile.instance.actorsWorkingDate.ContainsKey(num))
+                if (DateFile.instance.actorsWorkingDate.ContainsKey(partId))
                     {
-                        if (DateFile.instance.actorsWorkingDate[num].ContainsKey(num2))
+                        if (DateFile.instance.actorsWorkingDate[partId].ContainsKey(placeId))
                         {
                             setPeople(__instance, ___workingActorId);
                         }
@@ -119,13 +119,13 @@ namespace simplePeople
                             Dictionary<int, int> key = new Dictionary<int, int>
                 {
                     {
-                        num3,
+                        buildingIndex,
                         ___workingActorId
                     }
                 };
-                            DateFile.instance.actorsWorkingDate[num].Add(num2, key);
+                            DateFile.instance.actorsWorkingDate[partId].Add(placeId, key);
                             __instance.CloseActorWindow();
-                            update(num3);
+                            update(buildingIndex);
                         }
                     }
                     else
@@ -133,20 +133,20 @@ namespace simplePeople
                         Dictionary<int, int> key = new Dictionary<int, int>
             {
                 {
-                    num3,
+                    buildingIndex,
                     ___workingActorId
                 }
             };
                         Dictionary<int, Dictionary<int, int>> key2 = new Dictionary<int, Dictionary<int, int>>
             {
                 {
-                    num2,
+                    placeId,
                     key
                 }
                         };
-                        DateFile.instance.actorsWorkingDate.Add(num, key2);
+                        DateFile.instance.actorsWorkingDate.Add(partId, key2);
                         __instance.CloseActorWindow();
-                        update(num3);
+                        update(buildingIndex);
                     }
                 }
                 catch (Exception ex)
@@ -168,8 +168,8 @@ namespace simplePeople
                 MethodInfo method = HomeSystem.instance.GetType().GetMethod("UpdateWorkingActor", BindingFlags.NonPublic | BindingFlags.Instance);
                 object[] parameters = new object[3]
                 {
-                    num,
-                    num2,
+                    partId,
+                    placeId,
                     pos
                 };
                 method.Invoke(HomeSystem.instance, parameters);
@@ -252,12 +252,12 @@ namespace simplePeople
                 {
                     // Iterates a copy so that later removals on the same dictionary cannot
                     // invalidate the enumeration.
-                    foreach (KeyValuePair<int, int> item in DateFile.instance.actorsWorkingDate[num][num2].ToList())
+                    foreach (KeyValuePair<int, int> item in DateFile.instance.actorsWorkingDate[partId][placeId].ToList())
                     {
-                        if (item.Value == ___workingActorId && item.Key != num3)
+                        if (item.Value == ___workingActorId && item.Key != buildingIndex)
                         {
-                            string progress = getProgress(num, num2, num3, ___workingActorId);
-                            int[] array = DateFile.instance.homeBuildingsDate[num][num2][item.Key];
+                            string progress = getProgress(partId, placeId, buildingIndex, ___workingActorId);
+                            int[] array = DateFile.instance.homeBuildingsDate[partId][placeId][item.Key];
                             string text = DateFile.instance.SetColoer(20004, DateFile.instance.basehomePlaceDate[array[0]][0], false);
                             info = string.Format("村民正位于{1}号{2}\n\n预期进度<color=#E3C66DFF>{0}</color>\n\n确认派遣村民吗？", progress, item.Key, text);
                             flag = true;
@@ -270,16 +270,16 @@ namespace simplePeople
                     }
                     else
                     {
-                        if (DateFile.instance.actorsWorkingDate[num][num2].ContainsKey(num3))
+                        if (DateFile.instance.actorsWorkingDate[partId][placeId].ContainsKey(buildingIndex))
                         {
-                            DateFile.instance.actorsWorkingDate[num][num2][num3] = newWorker;
+                            DateFile.instance.actorsWorkingDate[partId][placeId][buildingIndex] = newWorker;
                         }
                         else
                         {
-                            DateFile.instance.actorsWorkingDate[num][num2].Add(num3, newWorker);
+                            DateFile.instance.actorsWorkingDate[partId][placeId].Add(buildingIndex, newWorker);
                         }
                         __instance.CloseActorWindow();
-                        update(num3);
+                        update(buildingIndex);
                     }
                 }
                 catch (Exception ex)
@@ -309,28 +309,28 @@ namespace simplePeople
                 // this dialog opens, so other confirmations are ignored.
                 if (OnClick.instance.ID == 10001)
                 {
-                    foreach (KeyValuePair<int, int> item in DateFile.instance.actorsWorkingDate[num][num2].ToList())
+                    foreach (KeyValuePair<int, int> item in DateFile.instance.actorsWorkingDate[partId][placeId].ToList())
                     {
                         // Moves the worker: takes the target slot first, then clears the old slot
                         // and refreshes it, so the actor never holds two buildings afterwards.
-                        if (item.Value == newWorker && item.Key != num3)
+                        if (item.Value == newWorker && item.Key != buildingIndex)
                         {
-                            if (DateFile.instance.actorsWorkingDate[num][num2].ContainsKey(num3))
+                            if (DateFile.instance.actorsWorkingDate[partId][placeId].ContainsKey(buildingIndex))
                             {
-                                DateFile.instance.actorsWorkingDate[num][num2][num3] = newWorker;
+                                DateFile.instance.actorsWorkingDate[partId][placeId][buildingIndex] = newWorker;
                             }
                             else
                             {
-                                DateFile.instance.actorsWorkingDate[num][num2].Add(num3, newWorker);
+                                DateFile.instance.actorsWorkingDate[partId][placeId].Add(buildingIndex, newWorker);
                             }
-                            DateFile.instance.actorsWorkingDate[num][num2].Remove(item.Key);
+                            DateFile.instance.actorsWorkingDate[partId][placeId].Remove(item.Key);
                             update(item.Key);
                             break;
                         }
                     }
                     // The target building is refreshed even when no old slot was found.
                     HomeSystem.instance.CloseActorWindow();
-                    update(num3);
+                    update(buildingIndex);
                 }
             }
         }
