@@ -182,10 +182,10 @@ namespace simplePeople
             /// </summary>
             private static string getProgress(int partId, int placeId, int buildingIndex, int id)
             {
-                int[] array = DateFile.instance.homeBuildingsDate[partId][placeId][buildingIndex];
-                int num = int.Parse(DateFile.instance.basehomePlaceDate[array[0]][91]);
+                int[] building = DateFile.instance.homeBuildingsDate[partId][placeId][buildingIndex];
+                int progressBase = int.Parse(DateFile.instance.basehomePlaceDate[building[0]][91]);
                 int buildingLevelPct = GetBuildingLevelPct(partId, placeId, buildingIndex, id);
-                return string.Format("{0}% (+{1}% / {2})", array[11] * 100 / num, buildingLevelPct * 100 / num, DateFile.instance.massageDate[7006][1]);
+                return string.Format("{0}% (+{1}% / {2})", building[11] * 100 / progressBase, buildingLevelPct * 100 / progressBase, DateFile.instance.massageDate[7006][1]);
             }
             /// <summary>
             /// Returns a per-actor work rate clamped to 50..200. Base 40 plus favor times 10,
@@ -194,47 +194,47 @@ namespace simplePeople
             /// </summary>
             public static int GetBuildingLevelPct(int partId, int placeId, int buildingIndex, int id)
             {
-                int[] array = DateFile.instance.homeBuildingsDate[partId][placeId][buildingIndex];
-                int num = int.Parse(DateFile.instance.basehomePlaceDate[array[0]][33]);
-                int num2 = int.Parse(DateFile.instance.GetActorDate(id, 4, false));
-                int num3 = 40 + DateFile.instance.GetActorFavor(false, DateFile.instance.MianActorID(), id, true, false) * 10;
-                if (num2 <= 0)
+                int[] building = DateFile.instance.homeBuildingsDate[partId][placeId][buildingIndex];
+                int attributeId = int.Parse(DateFile.instance.basehomePlaceDate[building[0]][33]);
+                int actorField4 = int.Parse(DateFile.instance.GetActorDate(id, 4, false));
+                int rate = 40 + DateFile.instance.GetActorFavor(false, DateFile.instance.MianActorID(), id, true, false) * 10;
+                if (actorField4 <= 0)
                 {
-                    num3 -= 30;
+                    rate -= 30;
                 }
-                else if (num2 <= 20)
+                else if (actorField4 <= 20)
                 {
-                    num3 -= 20;
+                    rate -= 20;
                 }
-                else if (num2 <= 40)
+                else if (actorField4 <= 40)
                 {
-                    num3 -= 10;
+                    rate -= 10;
                 }
-                else if (num2 >= 100)
+                else if (actorField4 >= 100)
                 {
-                    num3 += 30;
+                    rate += 30;
                 }
-                else if (num2 >= 80)
+                else if (actorField4 >= 80)
                 {
-                    num3 += 20;
+                    rate += 20;
                 }
-                else if (num2 >= 60)
+                else if (actorField4 >= 60)
                 {
-                    num3 += 10;
+                    rate += 10;
                 }
                 // Field 33 of the building type names which actor attribute counts; 0 or below
                 // means no attribute, and attribute 18 gets a flat +100.
-                int num4 = (num <= 0) ? 0 : int.Parse(DateFile.instance.GetActorDate(id, num, true));
-                if (num == 18)
+                int attributeValue = (attributeId <= 0) ? 0 : int.Parse(DateFile.instance.GetActorDate(id, attributeId, true));
+                if (attributeId == 18)
                 {
-                    num4 += 100;
+                    attributeValue += 100;
                 }
                 // Divisor grows by one per building level above 1 and is kept at least 1, so the
                 // division below cannot hit zero. E.g. attribute 80, multiplier 60 -> 48; divisor
                 // 40 -> 120.
-                int num5 = Mathf.Max(int.Parse(DateFile.instance.basehomePlaceDate[array[0]][51]) + (array[1] - 1), 1);
-                num4 = num4 * Mathf.Max(num3, 0) / 100;
-                return Mathf.Clamp(num4 * 100 / num5, 50, 200);
+                int divisor = Mathf.Max(int.Parse(DateFile.instance.basehomePlaceDate[building[0]][51]) + (building[1] - 1), 1);
+                attributeValue = attributeValue * Mathf.Max(rate, 0) / 100;
+                return Mathf.Clamp(attributeValue * 100 / divisor, 50, 200);
             }
             /// <summary>
             /// If the actor already works at another building in the same place, it only prepares a
