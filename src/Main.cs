@@ -49,8 +49,8 @@ namespace simplePeople
         {
             GUILayout.BeginVertical("Box");
             GUILayout.Label("收获范围");
-            string[] arryIndex = { "单个建筑", "同类资源", "我全都要" };
-            settings.numFavor = GUILayout.SelectionGrid(settings.numFavor, arryIndex, 3);
+            string[] rangeOptions = { "单个建筑", "同类资源", "我全都要" };
+            settings.numFavor = GUILayout.SelectionGrid(settings.numFavor, rangeOptions, 3);
             GUILayout.EndVertical();
         }
         [HarmonyPatch(typeof(HomeSystem), "SetWorkingActor")]
@@ -241,30 +241,30 @@ namespace simplePeople
             /// confirmation; otherwise it assigns directly and refreshes. Assigning over an
             /// existing slot overwrites its previous worker.
             /// </summary>
-            private static void setPeople(HomeSystem __instance, int ___workingActorId)
+            private static void setPeople(HomeSystem homeSystem, int workingActorId)
             {
                 if (!Main.enabled)
                 {
                     return;
                 }
-                bool flag = false;
+                bool worksElsewhere = false;
                 try
                 {
                     // Iterates a copy so that later removals on the same dictionary cannot
                     // invalidate the enumeration.
                     foreach (KeyValuePair<int, int> item in DateFile.instance.actorsWorkingDate[partId][placeId].ToList())
                     {
-                        if (item.Value == ___workingActorId && item.Key != buildingIndex)
+                        if (item.Value == workingActorId && item.Key != buildingIndex)
                         {
-                            string progress = getProgress(partId, placeId, buildingIndex, ___workingActorId);
-                            int[] array = DateFile.instance.homeBuildingsDate[partId][placeId][item.Key];
-                            string text = DateFile.instance.SetColoer(20004, DateFile.instance.basehomePlaceDate[array[0]][0], false);
-                            info = string.Format("村民正位于{1}号{2}\n\n预期进度<color=#E3C66DFF>{0}</color>\n\n确认派遣村民吗？", progress, item.Key, text);
-                            flag = true;
+                            string progress = getProgress(partId, placeId, buildingIndex, workingActorId);
+                            int[] building = DateFile.instance.homeBuildingsDate[partId][placeId][item.Key];
+                            string buildingName = DateFile.instance.SetColoer(20004, DateFile.instance.basehomePlaceDate[building[0]][0], false);
+                            info = string.Format("村民正位于{1}号{2}\n\n预期进度<color=#E3C66DFF>{0}</color>\n\n确认派遣村民吗？", progress, item.Key, buildingName);
+                            worksElsewhere = true;
                             break;
                         }
                     }
-                    if (flag)
+                    if (worksElsewhere)
                     {
                         showPeopleDialog();
                     }
@@ -278,7 +278,7 @@ namespace simplePeople
                         {
                             DateFile.instance.actorsWorkingDate[partId][placeId].Add(buildingIndex, newWorker);
                         }
-                        __instance.CloseActorWindow();
+                        homeSystem.CloseActorWindow();
                         update(buildingIndex);
                     }
                 }
