@@ -116,35 +116,17 @@ namespace simplePeople
                         }
                         else
                         {
-                            Dictionary<int, int> key = new Dictionary<int, int>
-                {
-                    {
-                        buildingIndex,
-                        ___workingActorId
-                    }
-                };
-                            DateFile.instance.actorsWorkingDate[partId].Add(placeId, key);
+                            DateFile.instance.actorsWorkingDate[partId].Add(placeId, new Dictionary<int, int> { { buildingIndex, ___workingActorId } });
                             __instance.CloseActorWindow();
                             update(buildingIndex);
                         }
                     }
                     else
                     {
-                        Dictionary<int, int> key = new Dictionary<int, int>
-            {
-                {
-                    buildingIndex,
-                    ___workingActorId
-                }
-            };
-                        Dictionary<int, Dictionary<int, int>> key2 = new Dictionary<int, Dictionary<int, int>>
-            {
-                {
-                    placeId,
-                    key
-                }
-                        };
-                        DateFile.instance.actorsWorkingDate.Add(partId, key2);
+                        DateFile.instance.actorsWorkingDate.Add(partId, new Dictionary<int, Dictionary<int, int>>
+                        {
+                            { placeId, new Dictionary<int, int> { { buildingIndex, ___workingActorId } } }
+                        });
                         __instance.CloseActorWindow();
                         update(buildingIndex);
                     }
