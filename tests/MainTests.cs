@@ -125,16 +125,14 @@ public class MainTests
     [Fact]
     public void ChangeMakesAMissingPartOrPlaceWithTheOneAssignmentAndRefreshes()
     {
-        Village(new Working());
-        string output = PickAndChange(7);
-        Assert.Equal(7, Place[1]);
-        Assert.Contains("game: actor window closed", output);
-        Assert.Contains("game: building 1/2/1 refreshed, worker: actor 7", output);
-        Village(new Working { [1] = new() });
-        output = PickAndChange(7);
-        Assert.Equal(7, Place[1]);
-        Assert.Contains("game: actor window closed", output);
-        Assert.Contains("game: building 1/2/1 refreshed, worker: actor 7", output);
+        foreach (Working working in new[] { new Working(), new Working { [1] = new() } })
+        {
+            Village(working);
+            string output = PickAndChange(7);
+            Assert.Equal(7, Place[1]);
+            Assert.Contains("game: actor window closed", output);
+            Assert.Contains("game: building 1/2/1 refreshed, worker: actor 7", output);
+        }
     }
 
     [Fact]
